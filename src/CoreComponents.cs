@@ -64,3 +64,36 @@ public sealed class PickupItem : Component
 }
 
 public sealed record ItemDefinition(string Id, string Name, string Icon, bool Stackable, int MaxStack);
+
+public sealed class Health : Component
+{
+    public int MaxHealth { get; set; } = 100;
+    public int CurrentHealth { get; set; } = 100;
+
+    public void TakeDamage(int amount) => CurrentHealth = Math.Max(0, CurrentHealth - amount);
+}
+
+public sealed class DamageDealer : Component
+{
+    public int Damage { get; set; } = 10;
+    public bool DestroyOnHit { get; set; }
+    public string TargetTag { get; set; } = "";
+    public string TargetLayer { get; set; } = "";
+
+    public override void OnCollisionEnter(Entity other) => Hit(other);
+    public override void OnTriggerEnter(Entity other) => Hit(other);
+
+    /// <summary>
+    /// A blank tag or layer filter matches anything; both compare ignoring case. Only an entity
+    /// with Health is hit, and only a hit destroys this one.
+    /// </summary>
+    private void Hit(Entity other)
+    {
+        if (!string.IsNullOrWhiteSpace(TargetTag) && !string.Equals(TargetTag, other.Tag, StringComparison.OrdinalIgnoreCase)) return;
+        if (!string.IsNullOrWhiteSpace(TargetLayer) && !string.Equals(TargetLayer, other.GetComponent<BoxCollider2D>()?.Layer.ToString(), StringComparison.OrdinalIgnoreCase)) return;
+        var health = other.GetComponent<Health>();
+        if (health == null) return;
+        health.TakeDamage(Damage);
+        if (DestroyOnHit) Entity?.Destroy();
+    }
+}

@@ -210,3 +210,24 @@ public static class Input
         _ => false
     };
 }
+
+/// <summary>
+/// Numbered as Windows virtual-key codes, the numbers the host sends to Input.SetPressedKeys.
+/// </summary>
+public enum KeyCode
+{
+    Escape = 27,
+    Space = 32,
+    Left = 37,
+    Up = 38,
+    Right = 39,
+    Down = 40,
+    A = 65, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z
+}
+
+public enum MouseButton
+{
+    Left,
+    Right,
+    Middle
+}

@@ -40,8 +40,8 @@ public static class SaveSystem
             var gameName = string.IsNullOrWhiteSpace(Project.Name) ? new DirectoryInfo(Project.RootPath).Name : Project.Name;
             var appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
             // Preview runs write to the temp folder so they never touch the player's real saves.
-            if (Project.PreviewMode) return Path.Combine(Path.GetTempPath(), "NoEditorEngine", "PreviewSaves", gameName);
-            return Path.Combine(appData, "NoEditorEngine", "Games", gameName, "Saves");
+            if (Project.PreviewMode) return System.IO.Path.Combine(System.IO.Path.GetTempPath(), "NoEditorEngine", "PreviewSaves", gameName);
+            return System.IO.Path.Combine(appData, "NoEditorEngine", "Games", gameName, "Saves");
         }
     }
     public static void SetInt(string key, int value) => CurrentData.SetInt(key, value);
@@ -65,7 +65,7 @@ public static class SaveSystem
         var path = GetSavePath(slot);
         // Creates the folder on first save; Path.GetDirectoryName is non-null because the path
         // always includes SaveFolder.
-        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        Directory.CreateDirectory(System.IO.Path.GetDirectoryName(path)!);
         File.WriteAllText(path, JsonSerializer.Serialize(data.Values, new JsonSerializerOptions { WriteIndented = true }));
         // The saved object becomes the current data, so later Set calls change it directly.
         CurrentData = data;
@@ -100,7 +100,7 @@ public static class SaveSystem
     {
         // Invalid filename characters split the slot and the pieces are joined with "_", e.g.
         // "a/b" becomes "a_b"; an all-invalid slot gives ".json".
-        var safeSlot = string.Join("_", slot.Split(Path.GetInvalidFileNameChars(), StringSplitOptions.RemoveEmptyEntries));
-        return Path.Combine(SaveFolder, safeSlot + ".json");
+        var safeSlot = string.Join("_", slot.Split(System.IO.Path.GetInvalidFileNameChars(), StringSplitOptions.RemoveEmptyEntries));
+        return System.IO.Path.Combine(SaveFolder, safeSlot + ".json");
     }
 }
