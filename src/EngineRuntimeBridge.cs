@@ -35,7 +35,6 @@ public static class EngineRuntimeBridge
         {
             string text => JsonSerializer.Serialize(text, StringOptions),
             Color color => $"{color.R} {color.G} {color.B} {color.A}",
-            IFormattable number => number.ToString(null, CultureInfo.InvariantCulture),
-            _ => value.ToString()
+            _ => ((float)value).ToString(CultureInfo.InvariantCulture)
         }).Prepend(command)));
 }
