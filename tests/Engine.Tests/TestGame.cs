@@ -29,13 +29,25 @@ public abstract class TestGame : IDisposable
     }
 
     /// <summary>
-    /// Runs frames at 1/60 s and returns the bridge's lines written during them.
+    /// Returns the bridge's lines written while the action runs.
     /// </summary>
-    protected string[] RunFrames(int count = 1)
+    protected string[] Capture(Action action)
     {
         _output.GetStringBuilder().Clear();
-        for (var frame = 0; frame < count; frame++) GameLoop.RunFrame(1f / 60f);
+        action();
         return _output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+    }
+
+    protected string[] RunFrames(int count = 1) => Capture(() =>
+    {
+        for (var frame = 0; frame < count; frame++) GameLoop.RunFrame(1f / 60f);
+    });
+
+    protected static Plain Spawn(float x = 0, float y = 0)
+    {
+        var entity = new Plain();
+        entity.Transform.Position = new Vector2(x, y);
+        return Scene.Spawn(entity);
     }
 
     public void Dispose()
@@ -46,3 +58,34 @@ public abstract class TestGame : IDisposable
 }
 
 public sealed class Plain : Entity;
+
+/// <summary>
+/// Records its hooks, and those of its Probe components, in call order.
+/// </summary>
+public class Recorder : Entity
+{
+    public readonly List<string> Calls = [];
+    public override void Awake() => Calls.Add("Awake");
+    public override void Start() => Calls.Add("Start");
+    public override void Update(float deltaTime) => Calls.Add("Update");
+    public override void FixedUpdate(float fixedDeltaTime) => Calls.Add("FixedUpdate");
+    public override void LateUpdate(float deltaTime) => Calls.Add("LateUpdate");
+    public override void OnDestroy() => Calls.Add("OnDestroy");
+    public override void OnCollisionEnter(Entity other) => Calls.Add("CollisionEnter");
+    public override void OnCollisionStay(Entity other) => Calls.Add("CollisionStay");
+    public override void OnCollisionExit(Entity other) => Calls.Add("CollisionExit");
+    public override void OnTriggerEnter(Entity other) => Calls.Add("TriggerEnter");
+    public override void OnTriggerStay(Entity other) => Calls.Add("TriggerStay");
+    public override void OnTriggerExit(Entity other) => Calls.Add("TriggerExit");
+}
+
+public sealed class Probe : Component
+{
+    private void Record(string hook) => ((Recorder)Entity!).Calls.Add("probe " + hook);
+    public override void Awake() => Record("Awake");
+    public override void Start() => Record("Start");
+    public override void Update(float deltaTime) => Record("Update");
+    public override void FixedUpdate(float fixedDeltaTime) => Record("FixedUpdate");
+    public override void LateUpdate(float deltaTime) => Record("LateUpdate");
+    public override void OnDestroy() => Record("OnDestroy");
+}
