@@ -25,7 +25,7 @@ public static class ItemDatabase
         foreach (var item in document.RootElement.GetProperty("items").EnumerateArray())
         {
             // Entries with a missing, empty or blank id are skipped rather than rejected.
-            var id = item.GetProperty("id").GetString() ?? "";
+            var id = item.TryGetProperty("id", out var idValue) ? idValue.GetString() ?? "" : "";
             if (string.IsNullOrWhiteSpace(id))
             {
                 continue;

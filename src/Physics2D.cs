@@ -383,7 +383,7 @@ public static class Physics2D
             (CollisionLayer.Trigger, CollisionLayer.Player) => true,
             (CollisionLayer.Default, _) => true,
             (_, CollisionLayer.Default) => true,
-            _ => true
+            _ => false
         };
     }
 

@@ -30,7 +30,7 @@ public static class QuestSystem
         {
             // Entries with a missing or blank id are dropped; a later entry with the same id
             // (case-insensitive) replaces the earlier one.
-            var id = item.GetProperty("id").GetString() ?? ""; if (string.IsNullOrWhiteSpace(id)) continue;
+            var id = item.TryGetProperty("id", out var idValue) ? idValue.GetString() ?? "" : ""; if (string.IsNullOrWhiteSpace(id)) continue;
             var objectives = item.GetProperty("objectives").EnumerateArray().Select(o => new QuestObjective(o.GetProperty("type").GetString() ?? "", o.TryGetProperty("itemId", out var i) ? i.GetString() ?? "" : "", o.GetProperty("amount").GetInt32())).ToArray();
             Definitions[id] = new(id, item.GetProperty("title").GetString() ?? id, item.GetProperty("description").GetString() ?? "", objectives);
         }
@@ -46,7 +46,9 @@ public static class QuestSystem
     {
         // Zero or negative amounts never reduce progress.
         if (amount <= 0) return;
-        foreach (var state in States.Values.Where(state => !state.Completed))
+        // A copy, as a QuestCompleted handler may start the next quest; that one counts from the
+        // next call.
+        foreach (var state in States.Values.Where(state => !state.Completed).ToArray())
         {
             if (!Definitions.TryGetValue(state.Id, out var quest)) continue;
             foreach (var objective in quest.Objectives)
@@ -76,8 +78,8 @@ public static class QuestSystem
         // still reads "complete".
         var state = States.Values.FirstOrDefault(state => !state.Completed) ?? States.Values.FirstOrDefault();
         if (state == null || !Definitions.TryGetValue(state.Id, out var quest)) return "";
-        // Only the first objective is shown; First throws if the quest has no objectives.
-        var objective = quest.Objectives.First();
+        // Only the first objective is shown; a quest with no objectives reads 0/0.
+        var objective = quest.Objectives.FirstOrDefault() ?? new QuestObjective("", "", 0);
         var value = state.Progress.GetValueOrDefault(objective.Type + ":" + objective.ItemId);
         var suffix = state.Completed ? "complete" : $"{value}/{objective.Amount}";
         return quest.Title + ": " + suffix;

@@ -123,10 +123,10 @@ public static class Scene
         foreach (var collider in GetComponents<BoxCollider2D>()) collider.Emit();
         Profiler.Sprites = sprites;
         DebugDraw.Render();
-        // Simple fullscreen fade: black overlay
-        if (Camera.Main.FadeAlpha > 0.5f)
+        // Simple fullscreen fade: black overlay, as opaque as FadeAlpha
+        if (Camera.Main.FadeAlpha > 0f)
         {
-            EngineRuntimeBridge.EmitScreenRectangle(0, 0, Camera.Main.ViewportSize.X, Camera.Main.ViewportSize.Y, new Color(0, 0, 0));
+            EngineRuntimeBridge.EmitScreenRectangle(0, 0, Camera.Main.ViewportSize.X, Camera.Main.ViewportSize.Y, new Color(0, 0, 0, (byte)(Camera.Main.FadeAlpha * 255f)));
         }
     }
 

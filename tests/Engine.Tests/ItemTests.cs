@@ -9,7 +9,8 @@ public sealed class ItemTests : TestGame
         WriteFile("items.json", """
             {"items": [{"id": "coin", "name": "Coin", "stackable": true, "maxStack": 3},
                        {"id": "sword", "name": "Sword", "icon": "sword.png"},
-                       {"id": " ", "name": "Blank"}]}
+                       {"id": " ", "name": "Blank"}, {"name": "No id"},
+                       {"id": "gem", "name": "Gem"}]}
             """);
         ItemDatabase.Load("items.json");
     }
@@ -20,6 +21,7 @@ public sealed class ItemTests : TestGame
         Assert.Equal(new ItemDefinition("coin", "Coin", "", true, 3), ItemDatabase.Get("COIN"));
         Assert.Equal(new ItemDefinition("sword", "Sword", "sword.png", false, 1), ItemDatabase.Get("sword"));
         Assert.Null(ItemDatabase.Get(" "));
+        Assert.NotNull(ItemDatabase.Get("gem"));
     }
 
     [Fact]

@@ -92,9 +92,10 @@ public sealed class PhysicsTests : TestGame
     public void CollisionsCallBackAndPushBodiesOutOfWalls()
     {
         var player = MoverLeftOfWall();
+        player.GetComponent<BoxCollider2D>()!.Layer = CollisionLayer.Player;
         var wall = Scene.Spawn(new Recorder());
         wall.Transform.Position = new Vector2(32, 0);
-        wall.AddComponent<BoxCollider2D>();
+        wall.AddComponent<BoxCollider2D>().Layer = CollisionLayer.Wall;
 
         RunFrames();
         Near(new Vector2(-32, 0), player.Transform.Position);
@@ -122,7 +123,7 @@ public sealed class PhysicsTests : TestGame
     }
 
     [Fact]
-    public void ResolutionSplitsBetweenDynamicBodiesAndSkipsStaticPairs()
+    public void ResolutionSplitsBetweenDynamicBodiesAndSkipsStaticAndUnlistedLayerPairs()
     {
         var left = Body(-30, 0);
         left.Entity!.AddComponent<BoxCollider2D>();
@@ -140,6 +141,9 @@ public sealed class PhysicsTests : TestGame
         var toucher = Scene.Spawn(new Recorder());
         toucher.AddComponent<BoxCollider2D>();
         toucher.Transform.Position = new Vector2(64, 200);
+        var player = Body(-30, 400);
+        player.Entity!.AddComponent<BoxCollider2D>().Layer = CollisionLayer.Player;
+        Body(30, 400).Entity!.AddComponent<BoxCollider2D>().Layer = CollisionLayer.Enemy;
 
         RunFrames();
 
@@ -147,5 +151,6 @@ public sealed class PhysicsTests : TestGame
         Near(new Vector2(32, 0), right.Transform.Position);
         Assert.DoesNotContain("CollisionEnter", wallA.Calls);
         Assert.DoesNotContain("CollisionEnter", toucher.Calls);
+        Near(new Vector2(-30, 400), player.Transform.Position);
     }
 }

@@ -9,7 +9,9 @@ public sealed class QuestTests : TestGame
         WriteFile("quests.json", """
             {"quests": [
               {"id": "coins", "title": "Coins", "description": "", "objectives": [{"type": "collect", "itemId": "coin", "amount": 2}]},
-              {"id": "anything", "title": "Hoard", "description": "", "objectives": [{"type": "collect", "amount": 3}]}]}
+              {"id": "anything", "title": "Hoard", "description": "", "objectives": [{"type": "collect", "amount": 3}]},
+              {"title": "No id", "description": "", "objectives": []},
+              {"id": "empty", "title": "Empty", "description": "", "objectives": []}]}
             """);
         QuestSystem.LoadDatabase("quests.json");
         WriteFile("items.json", """{"items": [{"id": "coin", "name": "Coin", "stackable": true, "maxStack": 9}]}""");
@@ -39,6 +41,9 @@ public sealed class QuestTests : TestGame
     {
         QuestSystem.StartQuest("nothing");
         Assert.Equal("", QuestSystem.GetHudText());
+        QuestSystem.StartQuest("empty");
+        Assert.Equal("Empty: 0/0", QuestSystem.GetHudText());
+        QuestSystem.QuestCompleted += _ => QuestSystem.StartQuest("coins");
         QuestSystem.StartQuest("anything");
         QuestSystem.AddProgress("collect", "gem", 2);
         QuestSystem.AddProgress("collect", "gem", -5);
